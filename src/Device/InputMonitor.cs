@@ -1,0 +1,9 @@
+namespace mirazo.Device
+{
+    internal enum DeviceState
+    {
+        NotStarted,
+        Running,
+        Unavailable
+    }
+}
