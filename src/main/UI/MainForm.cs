@@ -215,7 +215,7 @@ namespace mirazo.UI
 
             RunKeyTest(key, result =>
             {
-                if (result.Kind == ApiResultKind.Ok)
+                if (result.Kind == ApiResultKind.Success)
                     ShowInfo("Bağlantı başarılı, anahtar geçerli.");
                 else
                     ShowWarning(ErrorText("Bağlantı testi başarısız, hata verdi.", result.DescribeDetail()));
@@ -239,7 +239,7 @@ namespace mirazo.UI
                     return;
                 }
 
-                if (result.Kind != ApiResultKind.Ok)
+                if (result.Kind != ApiResultKind.Success)
                 {
                     DialogResult go = MessageBox.Show(this, ErrorText("Sunucuya ulaşılamadı, hata verdi.", result.DescribeDetail())
                         + "\n\nAnahtar yine de kaydedilsin mi?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
