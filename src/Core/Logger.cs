@@ -36,7 +36,7 @@ namespace mirazo.Core
 
         public static void Error(string message, Exception ex)
         {
-            Write("ERROR", ex == null ? message : message + ": " + ex.ToString().Replace(Environment.NewLine, " | "));
+            Write("ERROR", ex == null ? message : message + ": " + ex.ToString().Replace("\r", String.Empty).Replace("\n", " | "));
         }
 
         /// <summary>30 günden eski log dosyalarını siler.</summary>

@@ -64,17 +64,23 @@ namespace mirazo.Device
 
         public void Start()
         {
+            UdpClient client = new UdpClient(AddressFamily.InterNetwork);
             try
             {
-                _client = new UdpClient(new IPEndPoint(IPAddress.Any, _port));
+                // Mono soketleri SO_REUSEADDR ile açar; port başka bir programdaysa ortak dinlenmemeli.
+                client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                client.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
             }
             catch (SocketException ex)
             {
+                client.Close();
                 Logger.Error("Cihaz portu açılamadı (UDP " + _port + ")", ex);
-                SetState(DeviceState.Unavailable, "Kullanılamıyor (UDP " + _port + " açılamadı: " + ex.SocketErrorCode + ")");
+                SetState(DeviceState.Unavailable, "Kullanılamıyor (UDP " + _port +
+                    (ex.SocketErrorCode == SocketError.AddressAlreadyInUse ? " başka bir programda açık)" : " açılamadı)"));
                 return;
             }
 
+            _client = client;
             _reader = new Thread(ReadLoop) { IsBackground = true, Name = "InputMonitor" };
             _reader.Start();
             Logger.Info("Cihaz dinleniyor (UDP " + _port + ")");
