@@ -11,9 +11,6 @@ namespace mirazo.Api
 {
     internal static class ApiClient
     {
-        private const SecurityProtocolType Tls11 = SecurityProtocolType.Tls11;
-        private const SecurityProtocolType Tls12 = SecurityProtocolType.Tls12;
-
         private static readonly string UserAgent =
             "Welronex.CallerID/" + System.Windows.Forms.Application.ProductVersion;
 
@@ -22,7 +19,7 @@ namespace mirazo.Api
             ServicePointManager.Expect100Continue = false;
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | Tls11 | Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
             catch (NotSupportedException)
             {
